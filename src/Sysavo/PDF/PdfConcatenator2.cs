@@ -12,7 +12,7 @@ namespace Sysavo.PDF {
         public QueryPassword PasswordListener { get; set; }
         private bool opened = false;
         private PdfCopy writer;
-        private IList<Dictionary<string, object>> bookmarks = null;
+        private IList<System.util.INullValueDictionary<string, object>> bookmarks = null;
 
         public PdfConcatenator2(Stream outStream) : this(outStream, null, 0) {
         }
@@ -107,20 +107,20 @@ namespace Sysavo.PDF {
             // that get no bookmarks.
             if (bookmarks == null) {
                 if (addOutlines || copyOutlines) {
-                    bookmarks = new List<Dictionary<string, object>>();
+                    bookmarks = new List<System.util.INullValueDictionary<string, object>>();
                 }
             }
             if (bookmarks != null) {
-                Dictionary<string, object> fileOutlineDict = null;
+                System.util.INullValueDictionary<string, object> fileOutlineDict = null;
 
                 if (addOutlines) {
-                    fileOutlineDict = new Dictionary<string, object>();
+                    fileOutlineDict = new System.util.NullValueDictionary<string, object>();
                     fileOutlineDict["Title"] = Path.GetFileNameWithoutExtension(url);
                     fileOutlineDict["Action"] = "GoTo";
                     fileOutlineDict["Page"] = currPageNum.ToString() + " " + option.FittingStyle;
                 }
                 if (copyOutlines) {
-                    IList<Dictionary<String, Object>> nl = SimpleBookmark.GetBookmark(reader);
+                    IList<System.util.INullValueDictionary<string, object>> nl = SimpleBookmark.GetBookmark(reader);
                     if (nl != null) {
                         int[] tmppages = new int[2];
                         int[] actions = new int[2];
@@ -143,7 +143,7 @@ namespace Sysavo.PDF {
                         // With no per-file bookmark, copied bookmarks go at the top level.
                         // Otherwise they become its children.
                         if (fileOutlineDict == null) {
-                            foreach (Dictionary<string, object> d in nl) {
+                            foreach (System.util.INullValueDictionary<string, object> d in nl) {
                                 bookmarks.Add(d);
                             }
                         } else {
@@ -164,7 +164,7 @@ namespace Sysavo.PDF {
                     currPageNum++;
                 }
             }
-            PRAcroForm form = reader.AcroForm;
+            PrAcroForm form = reader.AcroForm;
             if (form != null) {
                 writer.CopyAcroForm(reader);
             }
