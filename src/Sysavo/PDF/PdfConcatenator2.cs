@@ -35,13 +35,13 @@ namespace Sysavo.PDF {
 
         /// <summary>
         /// Negative numbers count from the end: with 10 pages, -1 gives 10 and -2 gives 9. Zero
-        /// becomes 1 and values past the end become the last page.
+        /// and values before the first page become 1, and values past the end become the last page.
         /// </summary>
         private static int NormPageNum(int n, int numberOfPages) {
             if (n < 0) {
                 n = numberOfPages + 1 + n;
             }
-            if (n == 0) { n = 1; }
+            if (n <= 0) { n = 1; }
             if (n > numberOfPages) { n = numberOfPages; }
             return n;
         }

@@ -53,9 +53,9 @@ namespace jp.sysavo.pdf
 				jp.sysavo.java.util.List newBookmarks = null;
 				if (bookmarks != null)
 				{
-					// A fresh list per page keeps the edits for one page out of the bookmarks read
-					// from the reader.
-					newBookmarks = new jp.sysavo.java.util.ArrayList(bookmarks);
+					// The bookmarks are read again for each page, since eliminatePages and
+					// shiftPageNumbers change the maps in place and a shallow copy would share them.
+					newBookmarks = com.lowagie.text.pdf.SimpleBookmark.getBookmark(reader);
 					// Each page i keeps only the bookmarks that point to it; the other pages,
 					// 1..i-1 and i+1..numOfPages, are dropped from the copy.
 					int[] eliminatedPages = new int[]{1, i - 1, i + 1, numOfPages};
