@@ -64,17 +64,16 @@ namespace Sysavo.PDF {
             var numberOfPages = reader.NumberOfPages;
 
             bool[] pflag = new bool[numberOfPages + 1];
-            int[] pageRange2 = pageRange;
-            if (pageRange2 == null) {
-                pageRange2 = new int[] {1, numberOfPages};
+            if (pageRange == null) {
+                pageRange = new int[] {1, numberOfPages};
             }
             int pos;
             // Entries are read as start/end pairs, and an odd trailing entry is ignored. A pair
             // whose start is after its end selects nothing. Overlapping ranges select a page once,
             // and pages are always copied in file order.
-            for (int k = 0; k < pageRange2.Length / 2; k++) {
-                int start = NormPageNum(pageRange2[k * 2], numberOfPages);
-                int end = NormPageNum(pageRange2[k * 2 + 1], numberOfPages);
+            for (int k = 0; k < pageRange.Length / 2; k++) {
+                int start = NormPageNum(pageRange[k * 2], numberOfPages);
+                int end = NormPageNum(pageRange[k * 2 + 1], numberOfPages);
                 for (int p = start; p <= end; p++)
                     pflag[p] = true;
             }
@@ -158,8 +157,7 @@ namespace Sysavo.PDF {
 
             for (pos = firstPage; pos <= numberOfPages; ++pos) {
                 if (pflag[pos]) {
-                    PdfImportedPage page = null;
-                    page = writer.GetImportedPage(reader, pos);
+                    PdfImportedPage page = writer.GetImportedPage(reader, pos);
                     writer.AddPage(page);
                     currPageNum++;
                 }
