@@ -40,12 +40,10 @@ namespace jp.sysavo.pdf
 			int lengthOfNumOfPages = numOfPages.ToString().Length;
 			for (int i = 1; i <= numOfPages; i ++)
 			{
-				System.Text.StringBuilder buf = new System.Text.StringBuilder();
 				// Prepending ten zeros and keeping the last lengthOfNumOfPages characters
 				// left-pads the page number, e.g. 120 pages gives 3 digits, so page 7 becomes
 				// "007" and names sort in page order.
-				buf.Append("0000000000" + i);
-				System.String num = buf.ToString();
+				System.String num = "0000000000" + i;
 				System.String lowerStr = num.Substring(num.Length - lengthOfNumOfPages);
 				System.String fileName = new global::java.io.File(splittedPdfFilesDir, prefixOfFileName + lowerStr + ".pdf").getAbsolutePath();
 				files[i - 1] = fileName;
