@@ -30,7 +30,7 @@ namespace jp.sysavo.pdf
 			// Named destinations are resolved first so that the bookmarks read below carry page
 			// numbers that the elimination and shift can act on.
 			reader.consolidateNamedDestinations();
-			jp.sysavo.java.util.List bookmarks = com.lowagie.text.pdf.SimpleBookmark.getBookmark(reader);
+			global::java.util.List bookmarks = com.lowagie.text.pdf.SimpleBookmark.getBookmark(reader);
 			int numOfPages = reader.getNumberOfPages();
 			
 			System.String[] files = new System.String[numOfPages];
@@ -48,7 +48,7 @@ namespace jp.sysavo.pdf
 				System.String fileName = new global::java.io.File(splittedPdfFilesDir, prefixOfFileName + lowerStr + ".pdf").getAbsolutePath();
 				files[i - 1] = fileName;
 
-				jp.sysavo.java.util.List newBookmarks = null;
+				global::java.util.List newBookmarks = null;
 				if (bookmarks != null)
 				{
 					// The bookmarks are read again for each page, since eliminatePages and
