@@ -100,11 +100,11 @@ namespace jp.sysavo.pdf
 				// theta1 is the angle of the text box's diagonal, and theta2 is the slope of the
 				// page area that the text follows.
 				double theta1 = System.Math.Atan2(strHeight, strWidth);
-				double theta2 = System.Math.Atan2((System.Double) h, (System.Double) w);
+				double theta2 = System.Math.Atan2(h, w);
 				theta = theta2;
 				// The angle is compared with 45 degrees (pi/4): below it, the height of the area
 				// limits the rotated text; otherwise the width does.
-				if (theta2 < (System.Double) (0.7853981633974483d))
+				if (theta2 < 0.7853981633974483d)
 				{
 					//縦方向の長さを使う
 					aspect = h / System.Math.Sin(theta2 + theta1) / System.Math.Sqrt(strHeight * strHeight + strWidth * strWidth);
@@ -124,7 +124,7 @@ namespace jp.sysavo.pdf
 				theta = 0;
 				// Compares aspect ratios: a wider area fits the text to the height, otherwise to
 				// the width, and the spare space is centred.
-				if ((System.Double) (w / h) > strWidth / strHeight)
+				if (w / h > strWidth / strHeight)
 				{
 					aspect = h / strHeight;
 					translateX = (w - aspect * strWidth) / 2;
@@ -147,7 +147,7 @@ namespace jp.sysavo.pdf
 			tp.setColorFill(color);
 			//descentの半分くらい下げているつもり。フォントごとに若干異なりそうだが。
 			double verticalCorrection = aspect * fontSize * (yohaku - 1.0f);
-			tp.showTextAligned(0, text, (float) (translateX - verticalCorrection * System.Math.Sin(theta)), (float) (translateY + verticalCorrection * System.Math.Cos(theta)), (float) (theta * (System.Double) (180.0d / System.Math.PI)));
+			tp.showTextAligned(0, text, (float) (translateX - verticalCorrection * System.Math.Sin(theta)), (float) (translateY + verticalCorrection * System.Math.Cos(theta)), (float) (theta * (180.0d / System.Math.PI)));
 			tp.resetRGBColorFill();
 			tp.endText();
 			
