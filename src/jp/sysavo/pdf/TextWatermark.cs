@@ -11,7 +11,7 @@ namespace jp.sysavo.pdf
 		
 		public const int DIAGONAL = 1; //斜め
 		public const int HORIZONTAL = 2; //水平
-		public const int defaultLayout = 1;
+		public const int defaultLayout = DIAGONAL;
 		
 		public const System.String defaultFontFamily = "Helvetica";
 		public static readonly global::java.awt.Color defaultColor = new global::java.awt.Color(0, 0, 0);
@@ -147,7 +147,7 @@ namespace jp.sysavo.pdf
 			tp.setColorFill(color);
 			//descentの半分くらい下げているつもり。フォントごとに若干異なりそうだが。
 			double verticalCorrection = aspect * fontSize * (yohaku - 1.0f);
-			tp.showTextAligned(0, text, (float) (translateX - verticalCorrection * System.Math.Sin(theta)), (float) (translateY + verticalCorrection * System.Math.Cos(theta)), (float) (theta * (180.0d / System.Math.PI)));
+			tp.showTextAligned(com.lowagie.text.pdf.PdfContentByte.ALIGN_LEFT, text, (float) (translateX - verticalCorrection * System.Math.Sin(theta)), (float) (translateY + verticalCorrection * System.Math.Cos(theta)), (float) (theta * (180.0d / System.Math.PI)));
 			tp.resetRGBColorFill();
 			tp.endText();
 			
