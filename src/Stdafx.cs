@@ -16,13 +16,13 @@ public enum ImageType {
 [StructLayout(LayoutKind.Sequential, Size=4), NativeCppClass, DebugInfoInPDB, MiscellaneousBits(0x40)]
 unsafe struct QString {
     [SpecialName]
-    public static void sn(QString* _this, QString* _param0)
+    public static void CopyConstruct(QString* _this, QString* _param0)
     {
         Module1.ro(_this, _param0);
     }
 
     [SpecialName]
-    public static void so(QString* _this)
+    public static void Destruct(QString* _this)
     {
         Module1.rp(_this);
     }
